@@ -1,0 +1,20 @@
+using System;
+using System.Windows.Forms;
+
+namespace WSDA_Data_Downloader
+{
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            // Must be called before the first window is created, otherwise it throws.
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new DataDownloaderForm());
+        }
+    }
+}
