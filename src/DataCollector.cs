@@ -256,6 +256,7 @@ namespace WSDA_Data_Downloader
             if (binTimeReader.EndOfStream)
             {
                 part.doneGettingBinTimes = true;
+                binTimeReader.Close();
                 return 0;
             }
 
@@ -274,6 +275,7 @@ namespace WSDA_Data_Downloader
 
                 part.AddBinTime(line);
             }
+            binTimeReader.Close();
             return 0;
         }
 

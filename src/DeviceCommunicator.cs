@@ -91,6 +91,7 @@ namespace WSDA_Data_Downloader
                 StreamReader reader = new StreamReader(responseStream);
 
                 string result = reader.ReadToEnd();
+                response.Close();
 
                 if (worker.CancellationPending)
                 {
@@ -151,8 +152,6 @@ namespace WSDA_Data_Downloader
         #region ClearWSDA
         public void ClearWSDA()
         {
-            m_dataCollector.ResetSensorsForRefresh();
-
             BackgroundWorker m_oWorker = new BackgroundWorker();
             m_oWorker.WorkerSupportsCancellation = true;
             m_oWorker.WorkerReportsProgress = true;
@@ -201,6 +200,7 @@ namespace WSDA_Data_Downloader
                 {
                     e.Result = -2;
                 }
+                response.Close();
             }
             catch (WebException ex)
             {
@@ -252,6 +252,8 @@ namespace WSDA_Data_Downloader
         #region Getting Sensors.xml
         public void GetSensorsXML()
         {
+            m_dataCollector.ResetSensorsForRefresh();
+
             BackgroundWorker m_oWorker = new BackgroundWorker();
             m_oWorker.WorkerSupportsCancellation = true;
             m_oWorker.WorkerReportsProgress = true;
@@ -296,6 +298,7 @@ namespace WSDA_Data_Downloader
                 StreamReader reader = new StreamReader(responseStream);
 
                 m_sensorsXmlString = reader.ReadToEnd();
+                response.Close();
 
                 if (worker.CancellationPending)
                 {
@@ -394,7 +397,7 @@ namespace WSDA_Data_Downloader
                 {
                     if (worker.CancellationPending)
                     {
-                        currentChannel.textWriter.Close();
+                        currentChannel.textWriter?.Close();
                         e.Cancel = true;
                         return;
                     }
@@ -403,7 +406,7 @@ namespace WSDA_Data_Downloader
 
                     if (worker.CancellationPending)
                     {
-                        currentChannel.textWriter.Close();
+                        currentChannel.textWriter?.Close();
                         e.Cancel = true;
                         return;
                     }
@@ -412,7 +415,7 @@ namespace WSDA_Data_Downloader
 
                     if (worker.CancellationPending)
                     {
-                        currentChannel.textWriter.Close();
+                        currentChannel.textWriter?.Close();
                         e.Cancel = true;
                         return;
                     }
@@ -421,7 +424,7 @@ namespace WSDA_Data_Downloader
 
                     if (worker.CancellationPending)
                     {
-                        currentChannel.textWriter.Close();
+                        currentChannel.textWriter?.Close();
                         e.Cancel = true;
                         return;
                     }
@@ -430,7 +433,7 @@ namespace WSDA_Data_Downloader
 
                     if (worker.CancellationPending)
                     {
-                        currentChannel.textWriter.Close();
+                        currentChannel.textWriter?.Close();
                         e.Cancel = true;
                         return;
                     }
@@ -547,6 +550,7 @@ namespace WSDA_Data_Downloader
                 {
                     data.Write(buffer, 0, bytesRead);
                 }
+                response.Close();
                 data.Seek(0, SeekOrigin.Begin);
 
                 return 0;
