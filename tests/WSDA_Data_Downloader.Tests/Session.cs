@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using StationStandIn;
-using WSDA_Data_Downloader;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
