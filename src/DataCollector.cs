@@ -552,6 +552,11 @@ namespace WSDA_Data_Downloader
                     part.bin.binTime = timeOfBin;
                     part.bin.data = nextDataBin;
                 }
+                else if (retCode == 0 && ticks > maxTime)
+                {
+                    // That bin stays unfetched, so its time is handed out again on the next pass.
+                    part.binTimesIndex--;
+                }
             }
             while (ticks < maxTime && !done_with_file);
 
@@ -685,14 +690,14 @@ namespace WSDA_Data_Downloader
 
         /// <summary>
         /// Treats the timestamp as nanoseconds since 1970-01-01, with no time zone applied. The
-        /// date part goes through double seconds, while the fraction comes from the exact
+        /// date part takes the whole seconds, while the fraction comes from the exact
         /// remainder: 1500000000123456789 ends in .123456789.
         /// </summary>
         public string BuildTimestampString(long timestamp)
         {
             string timestampString;
             DateTime date = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-            double seconds = Convert.ToDouble(timestamp) / 1000000000;
+            double seconds = timestamp / 1000000000;
 
             date = date.AddSeconds(seconds);
 

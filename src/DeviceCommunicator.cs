@@ -68,7 +68,7 @@ namespace WSDA_Data_Downloader
             {
                 BackgroundWorker worker = sender as BackgroundWorker;
 
-                string apiURL = "http://" + m_ipAddress + "/login?username=" + m_username + "&password=" + m_password;
+                string apiURL = "http://" + m_ipAddress + "/login?username=" + Uri.EscapeDataString(m_username) + "&password=" + Uri.EscapeDataString(m_password);
 
                 HttpWebRequest request = WebRequest.Create(apiURL) as HttpWebRequest;
                 request.Method = "POST";
@@ -213,13 +213,14 @@ namespace WSDA_Data_Downloader
                 {
                     e.Result = -2;
                 }
+                errorResponse?.Close();
             }
             catch (Exception ex)
             {
                 System.Windows.Forms.MessageBox.Show("Error clearing WSDA data: \n" + ex.Message,
                                                       "Error",
                                                       System.Windows.Forms.MessageBoxButtons.OK);
-                e.Result = -1;
+                e.Result = -2;
             }
         }
 
@@ -463,6 +464,16 @@ namespace WSDA_Data_Downloader
             if (e.Cancelled)
             {
                 m_parentForm.setStatusText("Download Cancelled");
+                return;
+            }
+
+            if (e.Error != null)
+            {
+                foreach (Channel chan in m_dataCollector.channelsToDownload)
+                {
+                    chan.textWriter?.Close();
+                }
+                m_parentForm.setStatusText("Download Failed");
                 return;
             }
 

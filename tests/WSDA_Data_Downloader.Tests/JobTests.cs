@@ -6,7 +6,7 @@ using Xunit;
 namespace WSDA_Data_Downloader.Tests
 {
     /// <summary>
-    /// One test a job. In the sample, list item 0 is sensor 31113's ch1 (10 Hz, then 2 Hz), item 1
+    /// One test a job. In the sample, list item 0 is sensor 31113's ch1 (10 Hz, and 2 Hz from 2.25 s on), item 1
     /// its temp channel, item 2 sensor 40212's ch1.
     /// </summary>
     public class JobTests
@@ -25,7 +25,7 @@ namespace WSDA_Data_Downloader.Tests
         [Fact]
         public void ConnectListsEveryChannelOfTheStation()
         {
-            using (Session session = new Session())
+            using (Session session = new Session(password: "p&ss #1+"))
             {
                 session.Control<TextBox>("ipAddressTextBox").Text = "";
                 session.Click("connectButton_Click");
@@ -57,6 +57,11 @@ namespace WSDA_Data_Downloader.Tests
 
                 session.Download();
                 Assert.Equal(Session.ExpectedFile("31113", "ch1"), File.ReadAllText(Path.Combine(session.Folder, "Sensor 31113", "ch1-2.csv")));
+
+                session.StopStation();
+                session.StartDownload();
+                session.WaitFor(() => session.Status.StartsWith("Download") && session.Status != "Downloading Data...");
+                Assert.Equal("Download Failed", session.Status);
             }
         }
 

@@ -61,6 +61,7 @@ namespace WSDA_Data_Downloader.Tests
         public void TimestampsAndSampleRatesAreWrittenAsText()
         {
             Assert.Equal("07/14/17 02:40:00.123456789", new DataCollector(null, null).BuildTimestampString(1500000000123456789));
+            Assert.Equal("07/14/17 02:40:00.999600000", new DataCollector(null, null).BuildTimestampString(1500000000999600000));
             Assert.Equal("10 Hz", new Partition(null) { sampleRateType = "hertz", sampleRate = 10 }.GetSampleRateString());
             Assert.Equal("1 sample per 500 milliseconds",
                 new Partition(null) { sampleRateType = "milliseconds", sampleRate = 500 }.GetSampleRateString());

@@ -21,7 +21,7 @@ namespace WSDA_Data_Downloader.Tests
     /// </summary>
     sealed class Session : IDisposable
     {
-        public const string User = "admin", Password = "admin";
+        public const string User = "admin";
         public static readonly string SampleFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample.csv");
 
         public readonly DataDownloaderForm Form = new DataDownloaderForm();
@@ -31,16 +31,17 @@ namespace WSDA_Data_Downloader.Tests
         public DeviceCommunicator Communicator;
 
         private readonly Station m_station;
-        private readonly string m_address;
+        private readonly string m_address, m_password;
         private readonly System.Windows.Forms.Timer m_boxAnswerer = new System.Windows.Forms.Timer { Interval = 50 };
 
-        public Session(bool baseStationMode = false)
+        public Session(bool baseStationMode = false, string password = "admin")
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            m_station = new Station(SampleFile, User, Password, baseStationMode);
+            m_password = password;
+            m_station = new Station(SampleFile, User, password, baseStationMode);
             m_station.Start(port);
             m_address = "127.0.0.1:" + port;
 
@@ -98,7 +99,7 @@ namespace WSDA_Data_Downloader.Tests
         public void Connect()
         {
             Form.enableCredentialWindows(false);
-            Communicator = new DeviceCommunicator(m_address, User, Password, Form);
+            Communicator = new DeviceCommunicator(m_address, User, m_password, Form);
             typeof(DataDownloaderForm).GetField("m_deviceAccess", BindingFlags.NonPublic | BindingFlags.Instance)
                 .SetValue(Form, Communicator);
             Form.setStatusText("Connecting...");
@@ -121,6 +122,11 @@ namespace WSDA_Data_Downloader.Tests
         {
             StartDownload(channels);
             WaitFor(() => Status == "Download Complete");
+        }
+
+        public void StopStation()
+        {
+            m_station.Stop();
         }
 
         /// <summary>
