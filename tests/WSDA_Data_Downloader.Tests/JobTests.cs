@@ -6,8 +6,8 @@ using Xunit;
 namespace WSDA_Data_Downloader.Tests
 {
     /// <summary>
-    /// One test a job. In the sample, list item 0 is sensor 31113's ch1 (10 Hz, and 2 Hz from 2.25 s on), item 1
-    /// its temp channel, item 2 sensor 40212's ch1.
+    /// One test a job. In the sample, list item 0 is sensor 31113's ch1 (10 Hz, and 2 Hz from
+    /// 2.25 s on, overlapping), item 1 its temp channel, item 2 sensor 40212's ch1.
     /// </summary>
     public class JobTests
     {
