@@ -60,7 +60,7 @@ namespace WSDA_Data_Downloader.Tests
 
                 session.StopStation();
                 session.StartDownload();
-                session.WaitFor(() => session.Status.StartsWith("Download") && session.Status != "Downloading Data...");
+                session.WaitFor(() => session.Control<Button>("downloadButton").Text == "Download");
                 Assert.Equal("Download Failed", session.Status);
             }
         }
