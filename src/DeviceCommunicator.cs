@@ -443,7 +443,6 @@ namespace WSDA_Data_Downloader
 
                 }
                 currentChannel.textWriter.Close();
-                currentChannel.textWriter.Close();
             }
 
         }
