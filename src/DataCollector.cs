@@ -260,12 +260,10 @@ namespace WSDA_Data_Downloader
                 return 0;
             }
 
-            long endTime = part.endTime;
-
             while (!binTimeReader.EndOfStream)
             {
                 string line = binTimeReader.ReadLine();
-                long binTimeTicks = (long.Parse(line))*1000;
+                long binTimeTicks = long.Parse(line) * 1000;
 
                 if (binTimeTicks > part.endTime)
                 {
@@ -576,7 +574,6 @@ namespace WSDA_Data_Downloader
                 endTimestampPos++;
             }
 
-            string filePath = part.parentChannel.filePath;
             TextWriter writer = part.parentChannel.textWriter;
             BinaryReader reader;
 
@@ -653,7 +650,7 @@ namespace WSDA_Data_Downloader
                 m_bgWorker.ReportProgress(progressInt);
             }
             string progressStr = string.Format("{0:0.00}", progress);
-            m_parentForm.BeginInvoke((Delegate)new MethodInvoker(
+            m_parentForm.BeginInvoke(new MethodInvoker(
                 delegate
                 {
                     m_parentForm.setStatusText("Downloading Data... " + progressStr + " %");
@@ -697,7 +694,7 @@ namespace WSDA_Data_Downloader
         {
             string timestampString;
             DateTime date = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-            double seconds = timestamp / 1000000000;
+            long seconds = timestamp / 1000000000;
 
             date = date.AddSeconds(seconds);
 
@@ -859,7 +856,6 @@ namespace WSDA_Data_Downloader
                     m_data.Close();
                 }
 
-                m_data = new MemoryStream();
                 m_data = value;
             }
         }

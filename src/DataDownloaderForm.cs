@@ -207,7 +207,6 @@ namespace WSDA_Data_Downloader
 
             m_deviceAccess.ResetEverythingForNextDownload();
 
-            int channelCount = channelListBox.Items.Count;
             CheckedListBox.CheckedIndexCollection tempInd = channelListBox.CheckedIndices;
 
             if (tempInd.Count == 0)
