@@ -50,16 +50,16 @@ namespace WSDA_Data_Downloader
         #region Authentication
         public void Authenticate()
         {
-            BackgroundWorker m_oWorker = new BackgroundWorker();
-            m_oWorker.WorkerSupportsCancellation = true;
-            m_oWorker.WorkerReportsProgress = true;
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.WorkerSupportsCancellation = true;
+            worker.WorkerReportsProgress = true;
 
-            m_oWorker.DoWork += new DoWorkEventHandler(Authenticate_DoWork);
-            m_oWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(Authenticate_Completed);
+            worker.DoWork += new DoWorkEventHandler(Authenticate_DoWork);
+            worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(Authenticate_Completed);
 
-            m_currentBGWorker = m_oWorker;
+            m_currentBGWorker = worker;
 
-            m_oWorker.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         private void Authenticate_DoWork(object sender, DoWorkEventArgs e)
@@ -152,16 +152,16 @@ namespace WSDA_Data_Downloader
         #region ClearWSDA
         public void ClearWSDA()
         {
-            BackgroundWorker m_oWorker = new BackgroundWorker();
-            m_oWorker.WorkerSupportsCancellation = true;
-            m_oWorker.WorkerReportsProgress = true;
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.WorkerSupportsCancellation = true;
+            worker.WorkerReportsProgress = true;
 
-            m_oWorker.DoWork += new DoWorkEventHandler(ClearWSDA_DoWork);
-            m_oWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ClearWSDA_Completed);
+            worker.DoWork += new DoWorkEventHandler(ClearWSDA_DoWork);
+            worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ClearWSDA_Completed);
             
-            m_currentBGWorker = m_oWorker;
+            m_currentBGWorker = worker;
 
-            m_oWorker.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         private void ClearWSDA_DoWork(object sender, DoWorkEventArgs e)
@@ -255,16 +255,16 @@ namespace WSDA_Data_Downloader
         {
             m_dataCollector.ResetSensorsForRefresh();
 
-            BackgroundWorker m_oWorker = new BackgroundWorker();
-            m_oWorker.WorkerSupportsCancellation = true;
-            m_oWorker.WorkerReportsProgress = true;
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.WorkerSupportsCancellation = true;
+            worker.WorkerReportsProgress = true;
 
-            m_oWorker.DoWork += new DoWorkEventHandler(GetSensorsXML_DoWork);
-            m_oWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(GetSensorsXML_Completed);
+            worker.DoWork += new DoWorkEventHandler(GetSensorsXML_DoWork);
+            worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(GetSensorsXML_Completed);
 
-            m_currentBGWorker = m_oWorker;
+            m_currentBGWorker = worker;
 
-            m_oWorker.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         private void GetSensorsXML_DoWork(object sender, DoWorkEventArgs e)
@@ -368,18 +368,18 @@ namespace WSDA_Data_Downloader
 
             m_parentForm.setStatusText("Downloading Data...");
 
-            BackgroundWorker m_oWorker = new BackgroundWorker();
-            m_oWorker.WorkerSupportsCancellation = true;
-            m_oWorker.WorkerReportsProgress = true;
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.WorkerSupportsCancellation = true;
+            worker.WorkerReportsProgress = true;
 
-            m_oWorker.DoWork += new DoWorkEventHandler(DownloadData_DoWork);
-            m_oWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(DownloadData_Completed);
-            m_oWorker.ProgressChanged += new ProgressChangedEventHandler(downloadDataBW_ProgressChanged);
+            worker.DoWork += new DoWorkEventHandler(DownloadData_DoWork);
+            worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(DownloadData_Completed);
+            worker.ProgressChanged += new ProgressChangedEventHandler(downloadDataBW_ProgressChanged);
 
-            m_currentBGWorker = m_oWorker;
-            m_dataCollector.bgWorker = m_oWorker;
+            m_currentBGWorker = worker;
+            m_dataCollector.bgWorker = worker;
 
-            m_oWorker.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         private void DownloadData_DoWork(object sender, DoWorkEventArgs e)
